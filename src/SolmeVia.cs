@@ -820,7 +820,7 @@ namespace Alromex.WebParts
 			Array.Sort(listArray, sorter); 
 
 			// go through the lists, find any new items, add them to our array
-			foreach (SPList thisList in web.Lists)
+			foreach (SPList thisList in listArray)
 			{
   				if (! thisList.Hidden && thisList.Items.Count > 0 && IncludeThisList(thisList))
 	        	{
@@ -851,7 +851,7 @@ namespace Alromex.WebParts
 			}
 
 			// setup the array of found things
-			itemList = new NewItem[numberItems];
+			itemList = new NewItem[NumberNewItems];
 			web = SPControl.GetContextWeb(this.Context);
 			
 			for (int loop = 0 ; loop < itemList.Length; loop++)
