@@ -797,7 +797,7 @@ namespace Alromex.WebParts
 			SPWeb webContext = SPControl.GetContextWeb(this.Context);			
 
 			// extract the filter parts
-			ParseFilterString(mFilter);
+			string filter = ParseFilterString(mFilter);
 
 			if (ShowNewOnly)
 			{
@@ -824,7 +824,7 @@ namespace Alromex.WebParts
 			{
   				if (! thisList.Hidden && thisList.Items.Count > 0 && IncludeThisList(thisList))
 	        	{
-					SPListItemCollection items = RunQuery(thisList);
+					SPListItemCollection items = RunQuery(thisList, filter);
 
 					ExamineListItems(thisList, items, webContext.CurrentUser.Name , webUrl);
 				}
@@ -923,7 +923,7 @@ namespace Alromex.WebParts
 			return !(ExcludeThis);
 		}
 
-		private SPListItemCollection RunQuery(SPList list)
+		private SPListItemCollection RunQuery(SPList list, string mFilter)
 		{
 			// setup the query
 			try
@@ -1162,10 +1162,10 @@ namespace Alromex.WebParts
 				{
 					string newFilter = "";
 
-					char[] charParam = new char[0];
+					char[] charParam = new char[1];
 					charParam[0] = " ".ToCharArray()[0];
 		
-					string[] text1 = new string [0];
+					string[] text1 = new string [1];
 		
 					// see if there is only one condition
 					if (mFilter.IndexOf(" and " , 0) < 1)
@@ -1173,30 +1173,28 @@ namespace Alromex.WebParts
 						if (mFilter.IndexOf(" or " , 0) < 1)
 						{
 							//first condition in the array
-							text1 = new string[0] ;
+							text1 = new string[1] ;
 							text1[0] = mFilter;
 						}
 					}
 
 					if (mFilter.IndexOf(" and " , 0) > 0)
 					{
-						char[] charSplit = new char[4];
-						charSplit = " and ".ToCharArray();
-						text1 = mFilter.ToLower().Split(charSplit , 10) ;
+						string[] charSplit = new string[] {" and "};
+						text1 = mFilter.Split(charSplit , 10 , StringSplitOptions.None) ;
 					}
 
 					if (mFilter.IndexOf(" or " , 0) > 0)
 					{
-						char[] charSplit = new char[3];
-						charSplit = " or ".ToCharArray();
-						text1 = mFilter.ToLower().Split(charSplit , 10) ;
+						string[] charSplit = new string[] {" or "};
+						text1 = mFilter.Split(charSplit , 10 , StringSplitOptions.None) ;
 					}
 								
 		
 					// text1[0] contains the original condition or the first condition of the split
 
 					// is it a simple filter
-					string[] simple = text1[0].ToLower().Split(charParam , 10) ;
+					string[] simple = text1[0].Split(charParam , 10) ;
 					if (simple.Length ==	 3)
 					{
 						string field = simple[0] ;
@@ -1246,8 +1244,7 @@ namespace Alromex.WebParts
 							valeHeader = "Text" ;
 							vale = vale.Substring(1 , vale.Length - 2);
 						}
-
-						if ( (!vale.StartsWith("'")) && (!vale.StartsWith("#")))
+						else if ( (!vale.StartsWith("'")) && (!vale.StartsWith("#")))
 						{
 							valeHeader = "Numeric";
 						}

@@ -125,5 +125,22 @@ namespace Alromex.WebParts.Tests
 		{
 			Assert.Equal("Logon failed for the account corp\\jane", Render("GetImpersonateUserid=true", "ImpersonationUser=jane", "ImpersonationDomain=corp", "ImpersonationPassword="));
 		}
+
+		[Fact]
+		public void FiltersWithASqlLikeClause()
+		{
+			Assert.Equal(new[] { "fred" }, Titles("GetShowNewOnly=false", "GetFilter=Title = 'fred'"));
+		}
+
+		[Fact]
+		public void ConvertsEachFormOfFilter()
+		{
+			Assert.Equal(new[] { "fred" }, Titles("GetShowNewOnly=false", "GetFilter=Title = 'fred' and ID = 3"));
+			Assert.Equal(new[] { "other" }, Titles("GetShowNewOnly=false", "GetFilter=Title = 'other' or Title = 'fred'"));
+			Assert.Equal(new[] { "Order paper  (unassigned)", "fred" }, Titles("GetShowNewOnly=false", "GetFilter=ID > 2"));
+			Assert.Equal(new[] { "one", "Welcome", "Anna" }, Titles("GetShowNewOnly=false", "GetFilter=Modified < #2026-12-04#"));
+			Assert.Equal(new[] { "other" }, Titles("GetShowNewOnly=false", "GetFilter=<Eq><FieldRef Name='Title'/><Value Type='Text'>other</Value></Eq>"));
+			Assert.Equal(14, Titles("GetShowNewOnly=false", "NumberNewItems=20", "GetFilter=Title fred").Length);
+		}
 	}
 }
