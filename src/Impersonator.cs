@@ -28,5 +28,11 @@ namespace Alromex.WebParts
 		{
 			this.context = new WindowsIdentity(this.token).Impersonate();
 		}
+
+		// returns to the account that was in use before
+		public void Undo()
+		{
+			this.context.Undo();
+		}
 	}
 }

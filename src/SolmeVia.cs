@@ -81,7 +81,7 @@ namespace Alromex.WebParts
 		private const int defaultNumber=5;			// how many items to return
 		private const string defaultListExclusion="";	// exclusions eg: "Style Guide Links ; CalLinks"
 		private const string defaultListInclusion="";	// inclusions eg: "Shared Documents"
-		private const string defaultFilter="<Eq><FieldRef Name=Title/><Value Type=Text>one</Value></Eq>";		// valid filter only eg: Modified>=line1
+		private const string defaultFilter="";		// valid filter only eg: Modified>=line1
 		private const string defaultThisSiteOnly="";				// ths current site only
 		private const bool defaultImpersonateUserid=false;	// use the above userid impersonation
 		private const bool defaultDocLibStyle=false;		// look displayed like a doc lib
@@ -98,6 +98,7 @@ namespace Alromex.WebParts
 		private string outText="";
 		private SPWeb web=null;
 		private Impersonator oImpersonation=null;	 // the impersonator class
+		private SPSite namedSite=null;	// the named site searched, disposed after the render
 
 
 
@@ -261,7 +262,7 @@ namespace Alromex.WebParts
 		[WebPartStorageAttribute(Storage.Shared)]
 		[DefaultValue(defaultFilter)]
 		[FriendlyNameAttribute("Filter")]
-		[Description("Filter clause , column names are case sensitive. Enter as sql eg. 'Title = fred' or CAML eg. '<Eq><FieldRef Name=Title/><Value Type=Text>value</Value></Eq>'")]
+		[Description("Filter clause , column names are case sensitive. Enter as sql eg. 'Title = fred' or CAML eg. '<Eq><FieldRef Name=\"Title\"/><Value Type=\"Text\">value</Value></Eq>'")]
 		[Browsable(true)]
 		[Category("Configuration")]
 		public string GetFilter
@@ -305,7 +306,7 @@ namespace Alromex.WebParts
 			}
 
 			set {
-				if ((ImpersonateUserid) && ((_ImpersonationUser == "") || (_ImpersonationDomain == "") || (_ImpersonationPassword == "")))
+				if ((value) && ((_ImpersonationUser == "") || (_ImpersonationDomain == "") || (_ImpersonationPassword == "")))
 				{
 					return ;
 				}
@@ -515,7 +516,9 @@ namespace Alromex.WebParts
 							{
 								output.Write(oWeb.Name + "<br/>"); 
 							}
+							oWeb.Dispose();
 						}
+						oSite.Dispose();
 					}
 				}
 				else
@@ -530,6 +533,7 @@ namespace Alromex.WebParts
 							{
 								output.Write(oWeb.Name + "<br/>"); 
 							}
+							oWeb.Dispose();
 						}
 					}
 					else
@@ -542,6 +546,7 @@ namespace Alromex.WebParts
 							{
 								output.Write(oWeb.Name + "<br/>"); 
 							}
+							oWeb.Dispose();
 						}
 					}
 				}
@@ -692,6 +697,19 @@ namespace Alromex.WebParts
 			{
 				output.Write(e.Message);
 			}
+			finally
+			{
+				if (namedSite != null)
+				{
+					namedSite.Dispose();
+				}
+
+				if (oImpersonation != null)
+				{
+					oImpersonation.Undo();
+					oImpersonation = null;
+				}
+			}
 
 		}
 	
@@ -751,6 +769,7 @@ namespace Alromex.WebParts
 				site = new SPSite( "http://" + machName + "/sites/" + siteName);
 			}
 
+			namedSite = site;
 			return(site.AllWebs);
 		}
 
@@ -955,12 +974,17 @@ namespace Alromex.WebParts
 				if (list.BaseTemplate.ToString() == SPListTemplateType.IssueTracking.ToString())
 				{
 	    				// include only current issues excluding related ones
-	    				camlQuery.Query += "<Eq><FieldRef Name=\"IsCurrent\"/><Value Type=\"Boolean\">1</Value></Eq>";
+	    				camlQuery.Query += "<And><And><Eq><FieldRef Name=\"IsCurrent\"/><Value Type=\"Boolean\">1</Value></Eq>";
 	    				camlQuery.Query += "<And><Neq><FieldRef Name=\"IssueID\"/><Value Type=\"Integer\"><GetVar Name=\"IssueID\"/></Value></Neq>";
-	    				camlQuery.Query += "<Eq><FieldRef Name=\"RelatedID\"/><Value Type=\"Guid\"><GetVar Name=\"RelatedID\"/></Value></Eq></And>";
+	    				camlQuery.Query += "<Eq><FieldRef Name=\"RelatedID\"/><Value Type=\"Guid\"><GetVar Name=\"RelatedID\"/></Value></Eq></And></And>";
 				}
 
 				camlQuery.Query += "<Geq><FieldRef Name=\"Modified\"/><Value Type=\"DateTime\">" + SPUtility.CreateISO8601DateTimeFromSystemDateTime(oldestItem.Date) + "</Value></Geq>";
+
+				if (list.BaseTemplate.ToString() == SPListTemplateType.IssueTracking.ToString())
+				{
+					camlQuery.Query += "</And>";
+				}
 
 				if (mFilter != "")
 				{
@@ -1149,7 +1173,7 @@ namespace Alromex.WebParts
 				}
 				catch
 				{
-					break;
+					continue;
 				}
 			}
 		}
@@ -1194,7 +1218,7 @@ namespace Alromex.WebParts
 					// text1[0] contains the original condition or the first condition of the split
 
 					// is it a simple filter
-					string[] simple = text1[0].Split(charParam , 10) ;
+					string[] simple = text1[0].Split(charParam , 3) ;
 					if (simple.Length ==	 3)
 					{
 						string field = simple[0] ;
@@ -1255,7 +1279,7 @@ namespace Alromex.WebParts
 							vale = vale.Substring(1 , vale.Length - 2);
 						}
 		
-						newFilter = "<" + eqString + "><FieldRef Name=" + field + @"/><Value Type=" + valeHeader + @">" + vale + @"</Value></" + eqString + ">";
+						newFilter = "<" + eqString + "><FieldRef Name=\"" + field + @"""/><Value Type=""" + valeHeader + @""">" + vale + @"</Value></" + eqString + ">";
 					}
 
 					mFilter = newFilter;

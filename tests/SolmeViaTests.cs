@@ -11,7 +11,7 @@ namespace Alromex.WebParts.Tests
 
 	public class SolmeViaTests
 	{
-		private static readonly string[] AllItems = { "GetShowNewOnly=false", "GetFilter=", "NumberNewItems=20" };
+		private static readonly string[] AllItems = { "GetShowNewOnly=false", "NumberNewItems=20" };
 
 		// the web part's HTML, rendered by the start on the sample content with these settings
 		private static string Render(params string[] settings)
@@ -30,18 +30,13 @@ namespace Alromex.WebParts.Tests
 		[Fact]
 		public void RollsUpTheNewestItemsOfAllSites()
 		{
-			string html = Render("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=6");
-			Assert.Equal(new[] { "Write report", "Order paper  (unassigned)", "plan.doc", "Printer jam  (unassigned)", "one", " Example site" }, Titles("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=6"));
+			// the default filter keeps every item, and the issues list's query is valid
+			string html = Render("GetShowNewOnly=false", "NumberNewItems=6");
+			Assert.Equal(new[] { "Write report", "Order paper  (unassigned)", "plan.doc", "Printer jam  (unassigned)", "one", " Example site" }, Titles("GetShowNewOnly=false", "NumberNewItems=6"));
 			Assert.Contains("/Lists/Announcements/DispForm.aspx?ID=1\">one<", html);
 			Assert.Contains("/Shared Documents/plan.doc\">plan.doc<", html);
 			Assert.Contains("HREF=\"http://www.example.org/\"> Example site<", html);
-			Assert.Equal(new[] { "Write report" }, Titles("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=0"));
-
-			// the default filter keeps the items titled "one", from every site
-			html = Render("GetShowNewOnly=false");
-			Assert.Equal(3, Regex.Matches(html, ">one<").Count);
-			Assert.Contains("/sites/sales/Lists/Leads/DispForm.aspx?ID=1", html);
-			Assert.Contains("/lists/Lists/Contacts/DispForm.aspx?ID=1", html);
+			Assert.Equal(new[] { "Write report" }, Titles("GetShowNewOnly=false", "NumberNewItems=0"));
 		}
 
 		[Fact]
@@ -56,7 +51,7 @@ namespace Alromex.WebParts.Tests
 		public void IncludesAndExcludesListsByTitle()
 		{
 			Assert.Equal(new[] { "one", "Big deal", "one", "Anna" }, Titles(AllItems.Concat(new[] { "ListInclusion=leads ; Contacts", "ListExclusion=Leads" }).ToArray()));
-			Assert.Equal(new[] { "Printer jam  (unassigned)", "one", " Example site" }, Titles("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=3", "ListExclusion=tasks ; Shared Documents"));
+			Assert.Equal(new[] { "Printer jam  (unassigned)", "one", " Example site" }, Titles("GetShowNewOnly=false", "NumberNewItems=3", "ListExclusion=tasks ; Shared Documents"));
 		}
 
 		[Fact]
@@ -64,17 +59,17 @@ namespace Alromex.WebParts.Tests
 		{
 			// the sample has no item on 2026-12-08: looking back to that day parts the newer items from the older
 			string daysForNew = "DaysForNew=" + (DateTime.Now.Date - new DateTime(2026, 12, 8)).Days;
-			Assert.Equal(new[] { "Write report", "Order paper  (unassigned)", "plan.doc", "Printer jam  (unassigned)", "one", " Example site" }, Titles("GetFilter=", "NumberNewItems=20", daysForNew));
+			Assert.Equal(new[] { "Write report", "Order paper  (unassigned)", "plan.doc", "Printer jam  (unassigned)", "one", " Example site" }, Titles("NumberNewItems=20", daysForNew));
 			Assert.Equal(14, Titles(AllItems).Length);
 		}
 
 		[Fact]
 		public void LimitsEachListToHalfTheItems()
 		{
-			Assert.Equal(new[] { "Write report", "Order paper  (unassigned)", "plan.doc", "Printer jam  (unassigned)" }, Titles("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=4"));
+			Assert.Equal(new[] { "Write report", "Order paper  (unassigned)", "plan.doc", "Printer jam  (unassigned)" }, Titles("GetShowNewOnly=false", "NumberNewItems=4"));
 
 			// the tasks list yields two rows, and one of them is assigned to someone else
-			Assert.Equal(new[] { "Write report", "plan.doc", "Printer jam  (unassigned)", "one" }, Titles("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=4", "GetLimitList=true"));
+			Assert.Equal(new[] { "Write report", "plan.doc", "Printer jam  (unassigned)", "one" }, Titles("GetShowNewOnly=false", "NumberNewItems=4", "GetLimitList=true"));
 		}
 
 		[Fact]
@@ -87,7 +82,7 @@ namespace Alromex.WebParts.Tests
 		[Fact]
 		public void ShowsTheChosenColumnsAndTheDocLibStyle()
 		{
-			string html = Render("GetShowNewOnly=false", "GetFilter=", "NumberNewItems=3", "GetShowList=true", "GetShowModifiedBy=true", "GetShowParentWeb=true", "GetShowModified=false", "GetDocLibStyle=true", "GetShowTips=true", "GetUseOfficeApp=true");
+			string html = Render("GetShowNewOnly=false", "NumberNewItems=3", "GetShowList=true", "GetShowModifiedBy=true", "GetShowParentWeb=true", "GetShowModified=false", "GetDocLibStyle=true", "GetShowTips=true", "GetUseOfficeApp=true");
 			Assert.Equal(new[] { "Title", "From List", "ModifiedBy", "Site" }, Regex.Matches(html, "class=\"ms-vh\"[^>]*>([^<&]+)<").Cast<Match>().Select(match => match.Groups[1].Value).ToArray());
 			Assert.Contains("<A HREF=\"Shared Documents/AllItems.aspx\">Shared Documents</A>", html);
 			Assert.Contains("Bob Smith&nbsp;&nbsp;&nbsp;</TD><TD>&nbsp;</TD><TD NOWRAP style=\"padding-bottom: 5px\" class=\"ms-vb\">Home&nbsp;", html);
@@ -117,13 +112,18 @@ namespace Alromex.WebParts.Tests
 		[Fact]
 		public void ImpersonationRendersTheSameTable()
 		{
-			Assert.Equal(Render(AllItems), Render(AllItems.Concat(new[] { "GetImpersonateUserid=true", "ImpersonationUser=jane", "ImpersonationDomain=corp", "ImpersonationPassword=secret" }).ToArray()));
+			Assert.Equal(Render(AllItems), Render(AllItems.Concat(new[] { "ImpersonationUser=jane", "ImpersonationDomain=corp", "ImpersonationPassword=secret", "GetImpersonateUserid=true" }).ToArray()));
 		}
 
 		[Fact]
 		public void ImpersonationWithoutPasswordRendersTheLogonFailure()
 		{
-			Assert.Equal("Logon failed for the account corp\\jane", Render("GetImpersonateUserid=true", "ImpersonationUser=jane", "ImpersonationDomain=corp", "ImpersonationPassword="));
+			string[] blanked = { "ImpersonationUser=jane", "ImpersonationDomain=corp", "ImpersonationPassword=secret", "GetImpersonateUserid=true", "ImpersonationPassword=" };
+			Assert.Equal("Logon failed for the account corp\\jane", Render(blanked));
+
+			// it can be turned off then, and is not turned on while a credential is empty
+			Assert.Equal(Render(AllItems), Render(AllItems.Concat(blanked).Concat(new[] { "GetImpersonateUserid=false" }).ToArray()));
+			Assert.Equal(Render(AllItems), Render(AllItems.Concat(new[] { "GetImpersonateUserid=true" }).ToArray()));
 		}
 
 		[Fact]
@@ -138,6 +138,7 @@ namespace Alromex.WebParts.Tests
 			Assert.Equal(new[] { "fred" }, Titles("GetShowNewOnly=false", "GetFilter=Title = 'fred' and ID = 3"));
 			Assert.Equal(new[] { "other" }, Titles("GetShowNewOnly=false", "GetFilter=Title = 'other' or Title = 'fred'"));
 			Assert.Equal(new[] { "Order paper  (unassigned)", "fred" }, Titles("GetShowNewOnly=false", "GetFilter=ID > 2"));
+			Assert.Equal(new[] { "Big deal" }, Titles("GetShowNewOnly=false", "GetFilter=Title = 'Big deal'"));
 			Assert.Equal(new[] { "one", "Welcome", "Anna" }, Titles("GetShowNewOnly=false", "GetFilter=Modified < #2026-12-04#"));
 			Assert.Equal(new[] { "other" }, Titles("GetShowNewOnly=false", "GetFilter=<Eq><FieldRef Name='Title'/><Value Type='Text'>other</Value></Eq>"));
 			Assert.Equal(14, Titles("GetShowNewOnly=false", "NumberNewItems=20", "GetFilter=Title fred").Length);

@@ -7,7 +7,6 @@ namespace Microsoft.SharePoint
 	using System.Globalization;
 	using System.IO;
 	using System.Linq;
-	using System.Text.RegularExpressions;
 	using System.Xml.Linq;
 
 	public static class ContentDatabase
@@ -46,7 +45,8 @@ namespace Microsoft.SharePoint
 		internal SPListItemCollection(IEnumerable<SPListItem> items) : base(items) { }
 	}
 
-	public class SPSite
+	// SPSite and SPWeb hold nothing to release here
+	public class SPSite : IDisposable
 	{
 		private XElement element;
 
@@ -74,9 +74,13 @@ namespace Microsoft.SharePoint
 		{
 			get { return new SPWebCollection(this.element.Descendants("web").Select(web => new SPWeb(web))); }
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 
-	public class SPWeb
+	public class SPWeb : IDisposable
 	{
 		private XElement element;
 
@@ -118,6 +122,10 @@ namespace Microsoft.SharePoint
 		public SPWebCollection GetSubwebsForCurrentUser()
 		{
 			return new SPWebCollection(this.element.Elements("web").Select(web => new SPWeb(web)));
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 
@@ -280,11 +288,18 @@ namespace Microsoft.SharePoint
 			get { return new SPWeb(this.element.Parent); }
 		}
 
+		// refuses a query that is not XML or whose <Where>, <And> or <Or> is not one condition or a pair of them;
 		// keeps the items that meet every comparison of the <Where> (<Or> is not evaluated, and a comparison
 		// with a <GetVar> is skipped), in the <OrderBy> order, at most RowLimit of them
 		public SPListItemCollection GetItems(SPQuery query)
 		{
-			XElement caml = XElement.Parse("<Query>" + Regex.Replace(query.Query, "=([^\"'\\s/>]+)", "=\"$1\"") + "</Query>");
+			XElement caml = XElement.Parse("<Query>" + query.Query + "</Query>");
+			XElement wrong = caml.Descendants().FirstOrDefault(node => (node.Name == "Where" || node.Name == "And" || node.Name == "Or") && node.Elements().Count() != (node.Name == "Where" ? 1 : 2));
+			if (wrong != null)
+			{
+				throw new ArgumentException("The query's <" + wrong.Name + "> holds " + wrong.Elements().Count() + " conditions.");
+			}
+
 			IEnumerable<SPListItem> items = this.Items;
 			foreach (XElement test in caml.Descendants().Where(test => Comparisons.ContainsKey(test.Name.LocalName) && !test.Descendants("GetVar").Any()))
 			{
