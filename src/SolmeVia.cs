@@ -1039,21 +1039,21 @@ namespace Alromex.WebParts
 						{
 							// links lists
 							char[] automaticSplitCharacters = new Char[] {','}; 
-							string sourceUrl = ((object) item ["URL"]).ToString() ;
+							string sourceUrl = item ["URL"].ToString() ;
 							string[] urls = sourceUrl.Split (automaticSplitCharacters, 2); 
 							newItem.Title = urls[1] ;
 							newItem.Url =  urls[0] ;
 						}
 						else
 						{
-							newItem.Title = ((object) item ["Title"]).ToString() ;
+							newItem.Title = item ["Title"].ToString() ;
 							string strListUrl0 = list.Forms[PAGETYPE.PAGE_DISPLAYFORM].Url;
 							newItem.Url = webUrl + strListUrl0 + "?ID=" + item.ID;
 
 							bool hasURL = false;
 							try
 							{
-								if (((object) item ["Url"]).ToString() != "")
+								if (item ["Url"].ToString() != "")
 								{
 									hasURL = true ;
 								}
@@ -1066,7 +1066,7 @@ namespace Alromex.WebParts
 							char[] automaticSplitCharacters = new Char[] {','}; 
 							if (hasURL)
 							{
-								string sourceUrl = ((object) item ["Url"]).ToString() ;
+								string sourceUrl = item ["Url"].ToString() ;
 								string[] urls = sourceUrl.Split (automaticSplitCharacters, 2); 
 								newItem.Url =  urls[0] ;
 							}
@@ -1083,7 +1083,7 @@ namespace Alromex.WebParts
 								if (item["AssignedTo"] != null)
 								{
 									// get the name out
-									string assignedToName = ((object) item ["AssignedTo"]) .ToString() ;
+									string assignedToName = item ["AssignedTo"].ToString() ;
 									assignedToName = assignedToName.Substring(assignedToName.IndexOf('#') + 1);
 									
 									if (Debugmode)
@@ -1117,13 +1117,13 @@ namespace Alromex.WebParts
 						
 						
 						newItem.ParentWeb = list.ParentWeb.Title.ToString();
-						newItem.CreatedBy = ((object) item ["Author"]).ToString() ;
+						newItem.CreatedBy = item ["Author"].ToString() ;
 
 						// unfortunately, list template type 100 does not include "Type" folders - set to default
 						bool hasType = true;
 						try
 						{
-							if (((object) item ["Type"]).ToString() != "")
+							if (item ["Type"].ToString() != "")
 							{
 								hasType = true ;
 							}
@@ -1135,7 +1135,7 @@ namespace Alromex.WebParts
 						newItem.fileType = "";
 						if (hasType)
 						{
-							newItem.fileType = ((object) item ["Type"]).ToString() ;
+							newItem.fileType = item ["Type"].ToString() ;
 						}
 
 						// is this the creator of the item or last for last item modified utility
