@@ -782,9 +782,9 @@ namespace Alromex.WebParts
 				// this is a shared site
 				// the new method of finding the single site in MOSS
 				SPGlobalAdmin admin = new SPGlobalAdmin() ;
-				SPVirtualServer vSever = admin.VirtualServers[0];
+				SPVirtualServer virtualServer = admin.VirtualServers[0];
 				
-				ss = vSever.Sites ;
+				ss = virtualServer.Sites ;
 				return ss;
 			}
 			catch(Exception ex)
@@ -904,9 +904,9 @@ namespace Alromex.WebParts
 			if (mListInclusion.Length > 0)
 			{
 				ExcludeThis = true ;
-				foreach (string exclude in includeLists)
+				foreach (string include in includeLists)
 				{
-					if (exclude == listtitle)
+					if (include == listtitle)
 					{
 						ExcludeThis = false ;
 					}
@@ -1189,7 +1189,7 @@ namespace Alromex.WebParts
 					char[] charParam = new char[1];
 					charParam[0] = " ".ToCharArray()[0];
 		
-					string[] text1 = new string [1];
+					string[] conditions = new string [1];
 		
 					// see if there is only one condition
 					if (mFilter.IndexOf(" and " , 0) < 1)
@@ -1197,33 +1197,33 @@ namespace Alromex.WebParts
 						if (mFilter.IndexOf(" or " , 0) < 1)
 						{
 							//first condition in the array
-							text1 = new string[1] ;
-							text1[0] = mFilter;
+							conditions = new string[1] ;
+							conditions[0] = mFilter;
 						}
 					}
 
 					if (mFilter.IndexOf(" and " , 0) > 0)
 					{
 						string[] charSplit = new string[] {" and "};
-						text1 = mFilter.Split(charSplit , 10 , StringSplitOptions.None) ;
+						conditions = mFilter.Split(charSplit , 10 , StringSplitOptions.None) ;
 					}
 
 					if (mFilter.IndexOf(" or " , 0) > 0)
 					{
 						string[] charSplit = new string[] {" or "};
-						text1 = mFilter.Split(charSplit , 10 , StringSplitOptions.None) ;
+						conditions = mFilter.Split(charSplit , 10 , StringSplitOptions.None) ;
 					}
 								
 		
-					// text1[0] contains the original condition or the first condition of the split
+					// conditions[0] contains the original condition or the first condition of the split
 
 					// is it a simple filter
-					string[] simple = text1[0].Split(charParam , 3) ;
+					string[] simple = conditions[0].Split(charParam , 3) ;
 					if (simple.Length ==	 3)
 					{
 						string field = simple[0] ;
 						string oper = simple[1] ;
-						string vale = simple[2] ;
+						string value = simple[2] ;
 				
 						string eqString = "" ;
 						switch (oper)
@@ -1260,26 +1260,26 @@ namespace Alromex.WebParts
 								}					
 						}
 
-						string valeHeader = "Text" ;
+						string valueType = "Text" ;
 						// if it has '<stuff>' around it, it must be a string
 						
-						if (vale.StartsWith("'") && (vale.EndsWith("'")))
+						if (value.StartsWith("'") && (value.EndsWith("'")))
 						{
-							valeHeader = "Text" ;
-							vale = vale.Substring(1 , vale.Length - 2);
+							valueType = "Text" ;
+							value = value.Substring(1 , value.Length - 2);
 						}
-						else if ( (!vale.StartsWith("'")) && (!vale.StartsWith("#")))
+						else if ( (!value.StartsWith("'")) && (!value.StartsWith("#")))
 						{
-							valeHeader = "Numeric";
+							valueType = "Numeric";
 						}
 
-						if (vale.StartsWith("#") && (vale.EndsWith("#")))
+						if (value.StartsWith("#") && (value.EndsWith("#")))
 						{
-							valeHeader = "DateTime";
-							vale = vale.Substring(1 , vale.Length - 2);
+							valueType = "DateTime";
+							value = value.Substring(1 , value.Length - 2);
 						}
 		
-						newFilter = "<" + eqString + "><FieldRef Name=\"" + field + @"""/><Value Type=""" + valeHeader + @""">" + vale + @"</Value></" + eqString + ">";
+						newFilter = "<" + eqString + "><FieldRef Name=\"" + field + @"""/><Value Type=""" + valueType + @""">" + value + @"</Value></" + eqString + ">";
 					}
 
 					mFilter = newFilter;
