@@ -776,7 +776,6 @@ namespace Alromex.WebParts
 		private SPSiteCollection GetSitesList ()
 		{
 			
-			SPSiteCollection ss ;
 			try 
 			{
 				// this is a shared site
@@ -784,20 +783,11 @@ namespace Alromex.WebParts
 				SPGlobalAdmin admin = new SPGlobalAdmin() ;
 				SPVirtualServer virtualServer = admin.VirtualServers[0];
 				
-				ss = virtualServer.Sites ;
-				return ss;
+				return virtualServer.Sites ;
 			}
-			catch(Exception ex)
+			catch
 			{
-				ss = null ;
-				if (ex.Message != "")
-				{
-					return ss ;
-				}
-				else
-				{
-					return ss ;
-				}
+				return null ;
 			}
 			
 		}
@@ -1005,9 +995,7 @@ namespace Alromex.WebParts
 	    			camlQuery.RowLimit=limit;
    				camlQuery.ViewAttributes="Scope=\"Recursive\"";
 	
-				SPListItemCollection calendarItems = list.GetItems(camlQuery);
-
-				return calendarItems ;
+				return list.GetItems(camlQuery);
 			}
 			catch
 			{
@@ -1047,8 +1035,7 @@ namespace Alromex.WebParts
 						else
 						{
 							newItem.Title = item ["Title"].ToString() ;
-							string strListUrl0 = list.Forms[PAGETYPE.PAGE_DISPLAYFORM].Url;
-							newItem.Url = webUrl + strListUrl0 + "?ID=" + item.ID;
+							newItem.Url = webUrl + list.Forms[PAGETYPE.PAGE_DISPLAYFORM].Url + "?ID=" + item.ID;
 
 							bool hasURL = false;
 							try
@@ -1186,8 +1173,7 @@ namespace Alromex.WebParts
 				{
 					string newFilter = "";
 
-					char[] charParam = new char[1];
-					charParam[0] = " ".ToCharArray()[0];
+					char[] charParam = new char[] {' '};
 		
 					string[] conditions = new string [1];
 		
